@@ -184,9 +184,9 @@ namespace QuickSelectPlus.UI
                   string presetPath = GetPresetPath(categoryNode.Name, groupNode.Name, valueNode.Value);
                   // With no saved paths, every value starts checked.
                   if (restoreCheckedState)
-                     valueNode.SetIsChecked(checkedPaths!.Contains(presetPath), probeDown: false, raiseChanged: false);
+                     valueNode.SetIsChecked(checkedPaths!.Contains(presetPath), updateChildren: false, updateParent: false);
                   else
-                     valueNode.SetIsChecked(true, probeDown: false, raiseChanged: false);
+                     valueNode.SetIsChecked(true, updateChildren: false, updateParent: false);
 
                   groupNode.AddChild(valueNode);
                }
@@ -436,7 +436,7 @@ namespace QuickSelectPlus.UI
       private void SetAllNodes(bool value)
       {
          foreach (var category in Categories)
-            category.SetIsChecked(value, probeDown: true, raiseChanged: false);
+            category.SetIsChecked(value, updateChildren: true, updateParent: false);
       }
 
       private void InvertSelection()
@@ -454,7 +454,7 @@ namespace QuickSelectPlus.UI
          // checked. The caller recomputes the parents afterwards.
          if (node.Children.Count == 0)
          {
-            node.SetIsChecked(!(node.IsChecked == true), probeDown: false, raiseChanged: false);
+            node.SetIsChecked(!(node.IsChecked == true), updateChildren: false, updateParent: false);
             return;
          }
 
@@ -552,7 +552,7 @@ namespace QuickSelectPlus.UI
                   if (string.IsNullOrEmpty(entry.Parameter))
                   {
                      // A category-only entry checks or unchecks the whole subtree.
-                     category.SetIsChecked(entry.IsChecked, probeDown: true, raiseChanged: false);
+                     category.SetIsChecked(entry.IsChecked, updateChildren: true, updateParent: false);
                      continue;
                   }
 
@@ -565,7 +565,7 @@ namespace QuickSelectPlus.UI
                   if (value == null)
                      missingEntries.Add(FormatPresetPath(entry));
                   else
-                     value.SetIsChecked(entry.IsChecked, probeDown: false, raiseChanged: false);
+                     value.SetIsChecked(entry.IsChecked, updateChildren: false, updateParent: false);
                }
                else
                {
