@@ -59,12 +59,12 @@ internal static class Program
         Category windows = new("Windows");
         Element[] elements =
         {
-            Make(1, walls, "W1", "Level 1", "200 mm"),
-            Make(2, walls, "W2", "Level 1", "200 mm"),
-            Make(3, walls, "W3", "Level 2", "300 mm"),
-            Make(4, doors, "D1", "Level 1", "900 mm"),
-            Make(5, doors, "D2", "Level 2", "900 mm"),
-            Make(6, windows, "N1", "Level 1", "1200 mm")
+            Make(1, walls, "W1", "Level 1", 200),
+            Make(2, walls, "W2", "Level 1", 200),
+            Make(3, walls, "W3", "Level 2", 300),
+            Make(4, doors, "D1", "Level 1", 900),
+            Make(5, doors, "D2", "Level 2", 900),
+            Make(6, windows, "N1", "Level 1", 1200)
         };
         View view = new(100, new[] { 1, 2, 4, 5, 6 }.Select(id => new ElementId(id)));
         UIDocument uiDocument = new(new Document(elements.Append(view).ToArray()), view);
@@ -72,12 +72,12 @@ internal static class Program
         return uiDocument;
     }
 
-    private static Element Make(long id, Category category, string mark, string level, string width)
+    private static Element Make(long id, Category category, string mark, string level, int widthMm)
     {
         Element element = new(id, category);
         element.Parameters.Add(new Parameter("Mark", StorageType.String, mark, mark));
         element.Parameters.Add(new Parameter("Level", StorageType.String, level, level));
-        element.Parameters.Add(new Parameter("Width", StorageType.Double, double.Parse(width.Split(' ')[0]) / 304.8, width));
+        element.Parameters.Add(new Parameter("Width", StorageType.Double, widthMm / 304.8, $"{widthMm} mm"));
         return element;
     }
 }

@@ -1,6 +1,7 @@
 using Autodesk.Revit.DB;
 using QuickSelectPlus.Core;
 using Xunit;
+using static SelectPlus.Tests.Model;
 
 namespace SelectPlus.Tests;
 
@@ -77,18 +78,6 @@ public class ElementScannerTests
 
         Assert.Equal("Walls[1] Area=2.5{1} Count=3{1} Level=7{1} Name=W1{1}", Describe(groups));
     }
-
-    private static Element With(Element element, params Parameter[] parameters)
-    {
-        foreach (Parameter parameter in parameters)
-        {
-            element.Parameters.Add(parameter);
-        }
-
-        return element;
-    }
-
-    private static Parameter Text(string name, string value) => new(name, StorageType.String, value, value);
 
     /// <summary>
     /// Reads a scan as "Category[ids] Parameter=value{ids},value{ids} | ...", in the scan's order.

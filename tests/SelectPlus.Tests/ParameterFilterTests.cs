@@ -1,6 +1,7 @@
 using Autodesk.Revit.DB;
 using QuickSelectPlus.Core;
 using Xunit;
+using static SelectPlus.Tests.Model;
 
 namespace SelectPlus.Tests;
 
@@ -17,9 +18,9 @@ public class ParameterFilterTests
     {
         Element[] elements =
         {
-            With(1, Text("Mark", "A"), Text("Level", "L1")),
-            With(2, Text("Mark", "B"), Text("Level", "L1")),
-            With(3, Text("Mark", "B"), Text("Level", "L2"))
+            With(new Element(1), Text("Mark", "A"), Text("Level", "L1")),
+            With(new Element(2), Text("Mark", "B"), Text("Level", "L1")),
+            With(new Element(3), Text("Mark", "B"), Text("Level", "L2"))
         };
         ParameterCondition[] conditions = { Is("Mark", "A"), Is("Level", "L1") };
 
@@ -30,7 +31,7 @@ public class ParameterFilterTests
     [Fact]
     public void Filter_WithNoConditionsMatchesEveryElement()
     {
-        Assert.Equal(new long[] { 1, 2 }, Ids(ParameterFilter.Filter(new[] { With(1), With(2) }, Array.Empty<ParameterCondition>(), matchAll: false)));
+        Assert.Equal(new long[] { 1, 2 }, Ids(ParameterFilter.Filter(new[] { new Element(1), new Element(2) }, Array.Empty<ParameterCondition>(), matchAll: false)));
     }
 
     [Fact]
@@ -38,9 +39,9 @@ public class ParameterFilterTests
     {
         Element[] elements =
         {
-            With(1, Text("MARK", "a")),
-            With(2, Text("Mark", "X"), Text("Mark", "A")),
-            With(3, new Parameter("Mark", StorageType.String, null, "A"))
+            With(new Element(1), Text("MARK", "a")),
+            With(new Element(2), Text("Mark", "X"), Text("Mark", "A")),
+            With(new Element(3), new Parameter("Mark", StorageType.String, null, "A"))
         };
 
         Assert.Equal(new long[] { 1 }, Ids(ParameterFilter.Filter(elements, new[] { Is("Mark", "A") }, matchAll: true)));
@@ -80,19 +81,6 @@ public class ParameterFilterTests
         Assert.Equal(new long[] { 1, 2, 3 }, Ids(ParameterFilter.FilterIndexedGrouped(Candidates, new[] { empty, empty }, matchAll: false)));
         Assert.Equal(new long[] { 1 }, Ids(ParameterFilter.FilterIndexedGrouped(Candidates, new[] { new[] { Condition(One, Four) }, empty }, matchAll: true)));
     }
-
-    private static Element With(long id, params Parameter[] parameters)
-    {
-        Element element = new(id);
-        foreach (Parameter parameter in parameters)
-        {
-            element.Parameters.Add(parameter);
-        }
-
-        return element;
-    }
-
-    private static Parameter Text(string name, string value) => new(name, StorageType.String, value, value);
 
     private static ParameterCondition Is(string name, string value) => new() { Name = name, Value = value };
 
