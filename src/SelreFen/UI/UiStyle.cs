@@ -35,6 +35,7 @@ internal static class UiStyle
         resources["RevitSecondaryBtnHoverBrush"] = MakeBrush("#1D4063");
         resources["RevitWhiteBrush"] = MakeBrush("#FFFFFF");
         resources["RevitLinkBrush"] = MakeBrush("#3480CC");
+        resources["RevitHeaderBrush"] = MakeBrush("#EAF2FA");
         window.Foreground = (System.Windows.Media.Brush)resources["RevitTextBrush"];
 
         var buttonStyle = new System.Windows.Style(typeof(Button));
@@ -92,7 +93,7 @@ internal static class UiStyle
     }
 
     /// <summary>
-    /// Only four keys follow the theme; the hover, white and link brushes stay the same in both
+    /// Only five keys follow the theme; the hover, white and link brushes stay the same in both
     /// themes.
     /// </summary>
     private static void ApplyThemeColors(Window window, bool isDark)
@@ -102,6 +103,7 @@ internal static class UiStyle
         UpdateBrush(resources, "RevitTextBrush", isDark ? "#FFFFFF" : "#1D4063");
         UpdateBrush(resources, "RevitBorderBrush", isDark ? "#163451" : "#E3E7EB");
         UpdateBrush(resources, "RevitSecondaryBtnBrush", isDark ? "#163451" : "#275280");
+        UpdateBrush(resources, "RevitHeaderBrush", isDark ? "#163451" : "#EAF2FA");
         // Foreground was assigned a brush instance, so it is reassigned here in case UpdateBrush
         // replaced that brush.
         window.Foreground = (System.Windows.Media.Brush)resources["RevitTextBrush"];
@@ -171,7 +173,7 @@ internal static class UiStyle
 
         var header = new Border
         {
-            Background = MakeBrush("#EAF2FA"),
+            Background = (System.Windows.Media.Brush)owner.Resources["RevitHeaderBrush"],
             BorderBrush = (System.Windows.Media.Brush)owner.Resources["RevitBorderBrush"],
             BorderThickness = new Thickness(0, 0, 0, 1),
             Padding = new Thickness(14, 10, 14, 10),
