@@ -97,9 +97,10 @@ public sealed class App : IExternalApplication
             }
 
             // The stream is rewound before decoding; OnLoad caches the pixels so the stream is no
-            // longer needed afterwards.
-            resource.Stream.Position = 0;
-            BitmapDecoder decoder = BitmapDecoder.Create(resource.Stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
+            // longer needed afterwards, and it is disposed on return.
+            using Stream stream = resource.Stream;
+            stream.Position = 0;
+            BitmapDecoder decoder = BitmapDecoder.Create(stream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
             // Prefers an exact 32x32 frame, then any frame no larger, then the first, e.g. a
             // 16/32/48 icon yields its 32 frame.
             BitmapFrame? selectedFrame = decoder.Frames.FirstOrDefault(frame => frame.PixelWidth == 32 && frame.PixelHeight == 32)
