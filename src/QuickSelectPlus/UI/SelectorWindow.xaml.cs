@@ -48,8 +48,8 @@ namespace QuickSelectPlus.UI
       public SelectorWindow(UIDocument uidoc, ICollection<ElementId>? initialSelection = null)
       {
          InitializeComponent();
-         ApplyRevitTheme();
          ApplyHeaderLogo();
+         ApplyRevitTheme();
          _uidoc = uidoc;
          _document = _uidoc.Document;
          _initialSelection = initialSelection;
