@@ -1,8 +1,6 @@
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
-using Autodesk.Revit.Attributes;
-using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;

@@ -1,27 +1,18 @@
-using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Linq;
 using System.Text.Json;
 using System.Windows;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using QuickSelectPlus.Core;
-using WpfApplication = System.Windows.Application;
 using WpfMessageBox = System.Windows.MessageBox;
 using WpfMessageBoxImage = System.Windows.MessageBoxImage;
-using WpfMouse = System.Windows.Input.Mouse;
-using WpfMouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using WpfControls = System.Windows.Controls;
 using WpfRoutedEventArgs = System.Windows.RoutedEventArgs;
 using WpfButtons = System.Windows.MessageBoxButton;
 using WpfSaveFileDialog = Microsoft.Win32.SaveFileDialog;
 using WpfOpenFileDialog = Microsoft.Win32.OpenFileDialog;
-using WpfPoint = System.Windows.Point;
-using WpfExpandDirection = System.Windows.Controls.ExpandDirection;
 using ComponentModel = System.ComponentModel;
 using WpfDispatcherTimer = System.Windows.Threading.DispatcherTimer;
-using WpfWindow = System.Windows.Window;
 
 namespace QuickSelectPlus.UI
 {

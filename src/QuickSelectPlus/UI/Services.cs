@@ -1,5 +1,3 @@
-using Autodesk.Revit.DB;
-
 namespace QuickSelectPlus.UI;
 
 /// <summary>

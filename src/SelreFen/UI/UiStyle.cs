@@ -3,8 +3,6 @@ using Autodesk.Revit.UI.Events;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Input;
-using System.Windows.Media;
 
 namespace SelreFen.UI;
 
