@@ -105,11 +105,10 @@ public sealed class App : IExternalApplication
                 ?? decoder.Frames.FirstOrDefault(frame => frame.PixelWidth <= 32 && frame.PixelHeight <= 32)
                 ?? decoder.Frames.First();
 
-            BitmapSource source = selectedFrame;
-            Trace.TraceInformation($"Select+ ribbon icon '{normalizedResourceName}' loaded: {source.PixelWidth}x{source.PixelHeight}, {source.Format}, {decoder.Frames.Count} frame(s).");
+            Trace.TraceInformation($"Select+ ribbon icon '{normalizedResourceName}' loaded: {selectedFrame.PixelWidth}x{selectedFrame.PixelHeight}, {selectedFrame.Format}, {decoder.Frames.Count} frame(s).");
             // Frozen so the image can be used from other threads and is no longer modifiable.
-            source.Freeze();
-            return source;
+            selectedFrame.Freeze();
+            return selectedFrame;
         }
         catch (Exception ex)
         {

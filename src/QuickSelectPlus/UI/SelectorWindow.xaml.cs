@@ -76,7 +76,7 @@ namespace QuickSelectPlus.UI
          // Run the scan at ContextIdle priority so the "Scanning elements..." indicator is drawn
          // before the scan blocks the UI thread. The tree only appears after the scan and the
          // build have finished.
-         Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, (Action)(() =>
+         Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.ContextIdle, () =>
          {
             // The initial selection is passed only to this first scan. Later rescans pass null.
             _groups.AddRange(ElementScanner.Scan(_document, _uidoc.ActiveView.Id, _initialSelection, viewProjectToggle.IsChecked == true));
@@ -84,7 +84,7 @@ namespace QuickSelectPlus.UI
 
             loadingIndicator.Visibility = Visibility.Collapsed;
             selectorContent.Visibility = Visibility.Visible;
-         }));
+         });
       }
 
       private void BuildTree(bool isInitialLoad = false)
