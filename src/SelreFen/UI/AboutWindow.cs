@@ -108,7 +108,7 @@ internal sealed class AboutWindow : Window
         // defaults remain.
         if (uiApp is not null)
         {
-            UiStyle.RegisterThemeRotation(this, uiApp);
+            UiStyle.RegisterThemeTracking(this, uiApp);
             // The owner handle can only be set once the native window exists, which is why this
             // waits for SourceInitialized.
             SourceInitialized += (_, _) =>

@@ -76,7 +76,7 @@ internal static class UiStyle
     /// Recolours now and on every host theme change until the window closes, when the handler is
     /// detached so the closed window is not kept alive by the application event.
     /// </summary>
-    public static void RegisterThemeRotation(Window window, UIApplication uiApp)
+    public static void RegisterThemeTracking(Window window, UIApplication uiApp)
     {
         EventHandler<ThemeChangedEventArgs>? handler = null;
         // The host event may be raised off the window's thread, so the recolour is marshalled
