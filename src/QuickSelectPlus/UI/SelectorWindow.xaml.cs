@@ -39,7 +39,6 @@ namespace QuickSelectPlus.UI
       public SelectorWindow(UIDocument uidoc, ICollection<ElementId>? initialSelection = null)
       {
          InitializeComponent();
-         ApplyHeaderLogo();
          ApplyRevitTheme();
          _uidoc = uidoc;
          _document = _uidoc.Document;
